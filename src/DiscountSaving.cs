@@ -22,9 +22,9 @@ public class DiscountSaving : Discount.ISavingDiscount
 			throw new Exception("Invalid price detected while applying discount: " + price);
 		}
 
-		// DiscountValue is the percent of the price that is kept, not removed. For example, 70 on
-		// 200 gives 140.
-		var percenteges = 0.01f * Element.DiscountValue;
+		// DiscountValue is the percent of the price that is removed, as "-N%" shows. For example,
+		// 30 on 200 gives 140.
+		var percenteges = 0.01f * (100 - Element.DiscountValue);
 		return UnityEngine.Mathf.RoundToInt(price * percenteges);
 	}
 

@@ -58,7 +58,7 @@ public class TipsManager : CommonReader {
 
 		// get tip
 		return "tip." + DropManager.GenerateDrop(tipPairs.Count, 
-			i => tipPairs[i].Elem2,
+			i => tipPairs[i].Elem2.Id,
 			i => tipPairs[i].Elem1);
 	}
 

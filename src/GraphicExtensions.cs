@@ -1,0 +1,11 @@
+using UnityEngine.UI;
+
+public static class GraphicExtensions
+{
+    public static void SetAlpha(this Graphic graphic, float alpha)
+    {
+        var color = graphic.color;
+        color.a = alpha;
+        graphic.color = color;
+    }
+}
