@@ -45,14 +45,6 @@ public class Shop : CommonReader, SaveGame.ISaveable
         return bought.Contains(bundle);
     }
 
-    /// <summary>
-    /// An activated bundle is offered in the shop until it is bought.
-    /// </summary>
-    public bool IsShopBundleOffered(ShopBundleType bundle)
-    {
-        return activated.Contains(bundle) && !bought.Contains(bundle);
-    }
-
     public void ActivateBundle(ShopBundleType bundle)
     {
         activated.Add(bundle);
