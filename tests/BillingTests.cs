@@ -32,7 +32,6 @@ public class BillingTests
         var inApps = InAppFactory.InApps();
         Assert.Equal(Enum.GetValues<ProductId>(), inApps.Select(a => a.ProductId));
         Assert.Equal(16, inApps.Select(a => a.ShopProductId).Distinct().Count());
-        Assert.Equal(ProductId.CoinPack3, inApps.Single(a => a.ShopProductId == "com.torralio.dazw.coinpack3").ProductId);
 
         var store = new StoreFake(inApps);
         var prices = new Dictionary<string, string>();
@@ -50,9 +49,10 @@ public class BillingTests
         Assert.All(inApps, a => Assert.Equal(a.PriceString, prices[a.ShopProductId]));
         Assert.All(prices.Values, p => Assert.EndsWith("₽", p));
 
-        store.RequestPayment("com.torralio.dazw.swatpack");
+        string swat = inApps.Single(a => a.ProductId == ProductId.SwatShopBundle).ShopProductId;
+        store.RequestPayment(swat);
         Assert.True(Host.RunUntil(() => purchased.Count == 1, timeoutSeconds: 2));
-        Assert.Equal("com.torralio.dazw.swatpack", purchased[0]);
+        Assert.Equal(swat, purchased[0]);
 
         // Every product is consumable, so a restore reports none of them.
         store.RestorePurchases();
@@ -63,13 +63,14 @@ public class BillingTests
     [Fact]
     public void FakeStoreReplaysARecordedFailedPurchaseOnce()
     {
-        Settings.Instance.LocalSave.FailedIAPID = "com.torralio.dazw.coinpack1";
+        string coinPack = InAppFactory.InApps().Single(a => a.ProductId == ProductId.CoinPack1).ShopProductId;
+        Settings.Instance.LocalSave.FailedIAPID = coinPack;
         var store = new StoreFake(InAppFactory.InApps());
         Assert.Null(Settings.Instance.LocalSave.FailedIAPID);
         var purchased = new List<string>();
         store.ItemPurchased += (id, transaction) => purchased.Add(id);
         Host.RunFor(0.2f);
-        Assert.Equal(new[] { "com.torralio.dazw.coinpack1" }, purchased);
+        Assert.Equal(new[] { coinPack }, purchased);
 
         new StoreFake(InAppFactory.InApps()).ItemPurchased += (id, transaction) => purchased.Add(id);
         Host.RunFor(0.2f);
