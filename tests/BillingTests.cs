@@ -5,20 +5,6 @@ using Billing;
 using UnityEngine;
 using Xunit;
 
-static class LogLines
-{
-    // The log lines written while the action runs.
-    public static List<string> During(Action action)
-    {
-        var lines = new List<string>();
-        Application.LogCallback callback = (condition, stackTrace, type) => lines.Add(condition);
-        Application.logMessageReceived += callback;
-        try { action(); }
-        finally { Application.logMessageReceived -= callback; }
-        return lines;
-    }
-}
-
 [Collection("Game")]
 public class BillingTests
 {

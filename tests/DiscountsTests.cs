@@ -65,7 +65,7 @@ public class DiscountsTests
             // The save's load starts the first discount of the start sequence.
             var bundle = Assert.IsType<DiscountShopBundle>(M.CurrentDiscount.Element);
             Assert.Equal(Shop.ShopBundleType.Starter, bundle.Bundle);
-            Assert.Contains(Shop.ShopBundleType.Starter, Shop.Instance.Private<HashSet<Shop.ShopBundleType>>("activated"));
+            Assert.Contains(Shop.ShopBundleType.Starter, Shop.Instance.Wired<HashSet<Shop.ShopBundleType>>("activated"));
             Assert.Equal(new[] { 1 }, M.ShowedDiscountsIds_All);
             var end = M.CurrentDiscount.ExpectedEnd;
 

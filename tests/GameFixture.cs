@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using SaveGame;
 using UnityEngine;
+using UnityEngine.UI;
 using WeeklyEvents;
 using Xunit;
 
@@ -41,4 +45,48 @@ public class GameFixture : IDisposable
 [CollectionDefinition("Game")]
 public class GameCollection : ICollectionFixture<GameFixture>
 {
+}
+
+static class SceneWiring
+{
+    // A private field or property of the object or of a base class, as the scene's wiring gives it.
+    public static T Wired<T>(this object o, string name)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        for (var t = o.GetType(); ; t = t.BaseType)
+        {
+            var field = t.GetField(name, flags);
+            if (field != null)
+                return (T)field.GetValue(o);
+            var property = t.GetProperty(name, flags);
+            if (property != null)
+                return (T)property.GetValue(o);
+        }
+    }
+
+    public static T Menu<T>() where T : CommonMenu => (T)MenuManager.Instance.FindMenuGetter(typeof(T)).GetMenu();
+
+    // Runs the action, then loads back the save as it was before.
+    public static void KeepingTheSave(Action action)
+    {
+        SaveGameService.Instance.Save();
+        try { action(); }
+        finally { SaveGameService.Instance.Load(); }
+    }
+
+    public static void Click(this object o, string button) => o.Wired<Button>(button).onClick.Invoke();
+}
+
+static class LogLines
+{
+    // The log lines written while the action runs.
+    public static List<string> During(Action action)
+    {
+        var lines = new List<string>();
+        Application.LogCallback callback = (condition, stackTrace, type) => lines.Add(condition);
+        Application.logMessageReceived += callback;
+        try { action(); }
+        finally { Application.logMessageReceived -= callback; }
+        return lines;
+    }
 }

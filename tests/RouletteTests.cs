@@ -1,23 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using SaveGame;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
-
-static class PrivateAccess
-{
-    // A private field or property, as the scene's wiring would give it.
-    public static T Private<T>(this object o, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-        var t = o.GetType();
-        return (T)(t.GetField(name, flags)?.GetValue(o) ?? t.GetProperty(name, flags).GetValue(o));
-    }
-}
 
 [Collection("Game")]
 public class RouletteTests
@@ -129,7 +117,7 @@ public class RouletteTests
     public void WheelPlacesAndGivesTheCentralReward()
     {
         var wheel = NewWheel();
-        Assert.Equal(24, wheel.Private<RectTransform>("holderSegments").childCount); // a light and a panel per reward
+        Assert.Equal(24, wheel.Wired<RectTransform>("holderSegments").childCount); // a light and a panel per reward
         Assert.Equal(12, wheel.SegmentsLamps.Count);
         Assert.Equal(24, wheel.Lamps.Count);
 
@@ -198,13 +186,13 @@ public class RouletteTests
     {
         var lever = new GameObject("Lever").AddComponent<RouletteLever>();
         lever.Init(control);
-        pointer = lever.Private<PointerEvents>("leverPointerEvents");
+        pointer = lever.Wired<PointerEvents>("leverPointerEvents");
         Input.mousePosition = new Vector3(0f, 1000f, 0f);
         Host.RunFrame();
         return lever;
     }
 
-    static float Position(RouletteLever lever) => lever.Private<float>("leverRelativePosition");
+    static float Position(RouletteLever lever) => lever.Wired<float>("leverRelativePosition");
 
     // One frame with the pointer moved by dy screen pixels.
     static void Drag(float dy)

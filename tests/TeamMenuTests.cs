@@ -2,38 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using SaveGame;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
-
-static class SceneWiring
-{
-    // A serialized field of the object or of a base class, as the scene hands it.
-    public static T Wired<T>(this object o, string name)
-    {
-        for (var t = o.GetType(); ; t = t.BaseType)
-        {
-            var field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-                return (T)field.GetValue(o);
-        }
-    }
-
-    public static T Menu<T>() where T : CommonMenu => (T)MenuManager.Instance.FindMenuGetter(typeof(T)).GetMenu();
-
-    // Runs the action, then loads back the save as it was before.
-    public static void KeepingTheSave(Action action)
-    {
-        SaveGameService.Instance.Save();
-        try { action(); }
-        finally { SaveGameService.Instance.Load(); }
-    }
-
-    public static void Click(this object o, string button) => o.Wired<Button>(button).onClick.Invoke();
-}
 
 [Collection("Game")]
 public class TeamMenuTests

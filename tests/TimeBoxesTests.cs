@@ -117,14 +117,14 @@ public class TimeBoxesTests
             panel.Refresh();
             return panel;
         }).ToArray();
-        Func<int, bool> claimShown = i => panels[i].Private<Button>("buttonClaim").gameObject.activeSelf;
-        Func<int, ProgressBar> bar = i => panels[i].Private<ProgressBar>("BoxProgressBar");
+        Func<int, bool> claimShown = i => panels[i].Wired<Button>("buttonClaim").gameObject.activeSelf;
+        Func<int, ProgressBar> bar = i => panels[i].Wired<ProgressBar>("BoxProgressBar");
 
         Ntp.NtpClock.Advance(TimeSpan.FromTicks(Boxes.DurationOpen.Ticks / 4));
         panels[1].UpdateTimer();
         Assert.False(claimShown(1));
-        Assert.Equal(0.25f, bar(1).Private<Image>("filler").fillAmount, 3);
-        Assert.Equal(TimeUtils.GetDurationText(Boxes.TimeUntilClaim, 2), bar(1).Private<TextV2>("text").text);
+        Assert.Equal(0.25f, bar(1).Wired<Image>("filler").fillAmount, 3);
+        Assert.Equal(TimeUtils.GetDurationText(Boxes.TimeUntilClaim, 2), bar(1).Wired<TextV2>("text").text);
         Assert.True(!claimShown(0) && bar(0) == null && !claimShown(2) && bar(2) == null);
 
         Ntp.NtpClock.Advance(Boxes.DurationOpen);
@@ -140,7 +140,7 @@ public class TimeBoxesTests
     public void BuffOpeningAnimStopsAndPlaysItsAnimator()
     {
         var anim = new GameObject("Buff").AddComponent<BuffOpeningAnim>();
-        var animator = anim.Private<Animator>("guyAnimator");
+        var animator = anim.Wired<Animator>("guyAnimator");
         anim.IsPlaying = false;
         Assert.False(animator.enabled);
         Assert.Equal(Animator.StringToHash("Main"), animator.CurrentStateHash);
