@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Ntp;
@@ -12,33 +11,25 @@ using Xunit;
 public class DiscountsTests
 {
     static DiscountsManager M => DiscountsManager.Instance;
-    static string SavePath => Path.Combine(Application.persistentDataPath, "save_server.json");
 
     public DiscountsTests(GameFixture fixture) { }
 
     // Runs the test from a reset discount state (rank 3, so units can be bought with coins), then
-    // reloads the snapshot taken before.
+    // loads back the save as it was before.
     static void FromResetState(Action test, params string[] bought)
     {
-        SaveGameService.Instance.Save();
-        string snapshot = File.ReadAllText(SavePath);
-        var save = JObject.Parse(snapshot);
-        foreach (var key in save.Properties().Select(p => p.Name).Where(k => k.StartsWith("DiscountManager.")).ToList())
-            save.Remove(key);
-        save["Shop.bought"] = new JArray(bought);
-        save["Shop.activated"] = new JArray();
-        save["RankStorage.level"] = 3;
-        File.WriteAllText(SavePath, save.ToString());
-        try
+        SceneWiring.KeepingTheSave(() =>
         {
-            SaveGameService.Instance.Load();
+            SceneWiring.LoadWithSaved(save =>
+            {
+                foreach (var key in save.Properties().Select(p => p.Name).Where(k => k.StartsWith("DiscountManager.")).ToList())
+                    save.Remove(key);
+                save["Shop.bought"] = new JArray(bought);
+                save["Shop.activated"] = new JArray();
+                save["RankStorage.level"] = 3;
+            });
             test();
-        }
-        finally
-        {
-            File.WriteAllText(SavePath, snapshot);
-            SaveGameService.Instance.Load();
-        }
+        });
     }
 
     static void Run(TimeSpan time)

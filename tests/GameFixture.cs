@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using SaveGame;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,12 +67,31 @@ static class SceneWiring
 
     public static T Menu<T>() where T : CommonMenu => (T)MenuManager.Instance.FindMenuGetter(typeof(T)).GetMenu();
 
-    // Runs the action, then loads back the save as it was before.
+    static string SavePath(string file) => Path.Combine(Application.persistentDataPath, file);
+
+    // Runs the action, then writes back and loads the save files as they were before, even if the
+    // action saved meanwhile.
     public static void KeepingTheSave(Action action)
     {
         SaveGameService.Instance.Save();
+        string local = File.ReadAllText(SavePath("save_local.json")), server = File.ReadAllText(SavePath("save_server.json"));
         try { action(); }
-        finally { SaveGameService.Instance.Load(); }
+        finally
+        {
+            File.WriteAllText(SavePath("save_local.json"), local);
+            File.WriteAllText(SavePath("save_server.json"), server);
+            SaveGameService.Instance.Load();
+        }
+    }
+
+    // Saves, edits the saved server file and loads it back.
+    public static void LoadWithSaved(Action<JObject> edit)
+    {
+        SaveGameService.Instance.Save();
+        var save = JObject.Parse(File.ReadAllText(SavePath("save_server.json")));
+        edit(save);
+        File.WriteAllText(SavePath("save_server.json"), save.ToString());
+        SaveGameService.Instance.Load();
     }
 
     public static void Click(this object o, string button) => o.Wired<Button>(button).onClick.Invoke();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Newtonsoft.Json.Linq;
 using Ntp;
 using SaveGame;
@@ -15,17 +14,6 @@ public class StateTests
     static int Spins => Money.CurrencyAmount(InGameCurrencies.Spins);
 
     public StateTests(GameFixture fixture) { }
-
-    // Saves, edits the saved server file and loads it back.
-    static void LoadWithSaved(Action<JObject> edit)
-    {
-        SaveGameService.Instance.Save();
-        var path = Path.Combine(Application.persistentDataPath, "save_server.json");
-        var save = JObject.Parse(File.ReadAllText(path));
-        edit(save);
-        File.WriteAllText(path, save.ToString());
-        SaveGameService.Instance.Load();
-    }
 
     [Fact]
     public void CurrenciesChangeStashOnSceneChangeRefillSpinsAndSurviveSaveLoad()
@@ -51,7 +39,7 @@ public class StateTests
         }
 
         // With no saved claim time the refill counts as just claimed.
-        LoadWithSaved(save => save.Remove("RestoreCurrency.Spins.lastClaimTime"));
+        SceneWiring.LoadWithSaved(save => save.Remove("RestoreCurrency.Spins.lastClaimTime"));
         int spins = Spins;
         var cooldown = TimeBoxes.Instance.DurationSpinsRestore;
         NtpClock.Advance(cooldown - TimeSpan.FromMinutes(1));
@@ -126,7 +114,7 @@ public class StateTests
     public void RankRiseMakesABadgeUnitBuyableAndLatchesTheBadgeBar()
     {
         int level = RankStorage.Instance.PlayerLevel;
-        LoadWithSaved(s => { s["BadgeBar.NeedShowBar"] = false; s["RankStorage.level"] = 3; });
+        SceneWiring.LoadWithSaved(s => { s["BadgeBar.NeedShowBar"] = false; s["RankStorage.level"] = 3; });
         try
         {
             Assert.False(BadgeBarShowingController.Instance.NeedShowBadgeBar);
@@ -136,7 +124,7 @@ public class StateTests
         }
         finally
         {
-            LoadWithSaved(s => s["RankStorage.level"] = level);
+            SceneWiring.LoadWithSaved(s => s["RankStorage.level"] = level);
         }
     }
 }
