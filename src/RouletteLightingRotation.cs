@@ -24,8 +24,9 @@ public class RouletteLightingRotation
 
 	float GetAngleDelta(float value1, float value2)
 	{
-		// The second term sees a turn across 0 degrees as small: from 1 to 359 it gives 2.
-		float minDelta = Mathf.Min(Mathf.Abs(value1 - value2), Mathf.Abs((value1 + 360f) - value2));
+		// The second term sees a turn across 0 degrees as small either way: from 1 to 359, or from
+		// 359 to 1, it gives 2.
+		float minDelta = Mathf.Min(Mathf.Abs(value1 - value2), 360f - Mathf.Abs(value1 - value2));
 		return minDelta;
 	}
 

@@ -170,15 +170,15 @@ public class RouletteTests
     public void RotateDimsTheSlowWheelAndEndsWithTheWinnerLit()
     {
         var wheel = NewWheel();
-        wheel.SetRotation(0.5f);
+        wheel.SetRotation(359.8f);
         wheel.Lighting.SwitchMode(Roulette.Lighting.Rotate);
-        wheel.SetRotation(359.8f); // 0.7 degrees across 0
-        Assert.All(wheel.Lamps, l => Assert.True(l.Lighting <= 0.7f + 1e-4f));
+        wheel.SetRotation(360.3f); // 0.5 degrees upwards across 0, as a spin turns
+        Assert.All(wheel.Lamps, l => Assert.True(l.Lighting <= 0.5f + 1e-4f));
 
         var easing = wheel.AssetScriptable.RouletteEasing;
         Host.RunFor(easing.TimeStop + easing.TimeBack + 0.5f);
-        Assert.Equal(new[] { 0 }, Enumerable.Range(0, 12).Where(i => wheel.SegmentsLamps[i].Lighting > 0));
-        Assert.Equal(1f, wheel.SegmentsLamps[0].Lighting);
+        Assert.Equal(new[] { 11 }, Enumerable.Range(0, 12).Where(i => wheel.SegmentsLamps[i].Lighting > 0));
+        Assert.Equal(1f, wheel.SegmentsLamps[11].Lighting);
         UnityEngine.Object.Destroy(wheel.gameObject);
     }
 
