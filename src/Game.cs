@@ -63,8 +63,9 @@ public class Game : MonoBehaviour
         RouletteManager.Instance.Init();
         DiscountsManager.Instance.Init();
         WeeklyEventManager.Instance.Init();
-        FbLogin.Instance.Init();
+        // FbEvents subscribes to FbLogin's init first: the SDK may call back inside FB.Init.
         FbEvents.Instance.Init();
+        FbLogin.Instance.Init();
         BadgeBarShowingController.Instance.Init();
         Debug.Log("Game: singletons initialized");
 

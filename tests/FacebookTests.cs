@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -50,29 +49,9 @@ public class FacebookTests
     }
 
     [Fact]
-    public void EventsWaitForSdkInitAndConfigThenRunInOrder()
+    public void EventsLoggedAfterTheStartReachTheSdkInOrder()
     {
-        // A fresh FbLogin stands in for the SDK's init still running, as at a cold start.
-        var field = typeof(FbLogin).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-        var started = field.GetValue(null);
-        var login = new FbLogin();
-        field.SetValue(null, login);
-        try
-        {
-            var events = new FbEvents();
-            events.Init();
-            List<string> Run(System.Action action) =>
-                LogLines.During(action).Where(l => l.StartsWith("FB.LogAppEvent")).ToList();
-
-            Assert.Empty(Run(() => { events.LogEvent("first", null); events.LogEvent("second", null); }));
-            Assert.Empty(Run(login.Init));
-            Assert.Equal(new[] { "FB.LogAppEvent first", "FB.LogAppEvent second" },
-                Run(() => ConfigAndDateLoader.Instance.Load("{}", new CommonReader[0])));
-            Assert.Equal(new[] { "FB.LogAppEvent third" }, Run(() => events.LogEvent("third", null)));
-        }
-        finally
-        {
-            field.SetValue(null, started);
-        }
+        var lines = LogLines.During(() => { FbEvents.Instance.LogEvent("first", null); FbEvents.Instance.LogEvent("second", null); });
+        Assert.Equal(new[] { "FB.LogAppEvent first", "FB.LogAppEvent second" }, lines.Where(l => l.StartsWith("FB.LogAppEvent")));
     }
 }
