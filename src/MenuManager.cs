@@ -34,7 +34,7 @@ public class MenuManager : MonoBehaviour
     }
 
     private readonly Dictionary<Type, MenuGetter> menus = new Dictionary<Type, MenuGetter>();
-    private Dictionary<string, Dictionary<string, string>> prefabTexts;
+    private Dictionary<string, Dictionary<string, Dictionary<string, string>>> prefabLayouts;
 
     public static MenuManager Instance { get; private set; }
 
@@ -64,7 +64,7 @@ public class MenuManager : MonoBehaviour
             T created = new GameObject(typeof(T).Name).AddComponent<T>();
             created.transform.SetParent(transform, false);
             created.MenuClosed += (menu, options) => menu.Hide();
-            SetPrefabTexts(created);
+            SetPrefabLayout(created);
             getter = new MenuGetter(created);
             menus[typeof(T)] = getter;
         }
@@ -78,26 +78,42 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Texts the menus' prefabs hold and their code reads back (Resources/menus.json: menu, then
-    /// field and text); the engine would deserialize them into the fields.
+    /// What the menus' prefabs hold that their code reads (Resources/menus.json: menu, then "texts":
+    /// field and its text, and "components": field and the component its object carries); the engine
+    /// would deserialize it into the fields.
     /// </summary>
-    private void SetPrefabTexts(CommonMenu menu)
+    private void SetPrefabLayout(CommonMenu menu)
     {
-        if (prefabTexts == null)
+        if (prefabLayouts == null)
         {
-            prefabTexts = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(Resources.Load<TextAsset>("menus").text);
+            prefabLayouts = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Dictionary<string, string>>>>(Resources.Load<TextAsset>("menus").text);
         }
 
-        Dictionary<string, string> texts;
-        if (!prefabTexts.TryGetValue(menu.GetType().Name, out texts))
+        Dictionary<string, Dictionary<string, string>> layout;
+        if (!prefabLayouts.TryGetValue(menu.GetType().Name, out layout))
         {
             return;
         }
-        foreach (var text in texts)
+        Dictionary<string, string> entries;
+        if (layout.TryGetValue("texts", out entries))
         {
-            var field = menu.GetType().GetField(text.Key, BindingFlags.Instance | BindingFlags.NonPublic);
-            ((Text)field.GetValue(menu)).text = text.Value;
+            foreach (var text in entries)
+            {
+                ((Text)PrefabField(menu, text.Key)).text = text.Value;
+            }
         }
+        if (layout.TryGetValue("components", out entries))
+        {
+            foreach (var component in entries)
+            {
+                ((Component)PrefabField(menu, component.Key)).gameObject.AddComponent(Type.GetType(component.Value));
+            }
+        }
+    }
+
+    private static object PrefabField(CommonMenu menu, string name)
+    {
+        return menu.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
     }
 
     /// <summary>

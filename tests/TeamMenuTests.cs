@@ -91,14 +91,10 @@ public class TeamMenuTests
             RankStorage.Instance.AddLevel();
         int rank = RankStorage.Instance.LevelToTakeReward;
         int coins = Coins + RankStorage.Instance.Reward.Currencies[InGameCurrencies.Coins];
-        // The scene's OK button carries a PositionChanger: the menu is made by the first Present,
-        // so it is wired then and shown again.
         MenuManager.Instance.Present<RankGainedMenu>();
         var menu = SceneWiring.Menu<RankGainedMenu>();
-        var changer = menu.Wired<Button>("buttonOk").GetComponent<PositionChanger>() ?? menu.Wired<Button>("buttonOk").gameObject.AddComponent<PositionChanger>();
-        MenuManager.Instance.Present<RankGainedMenu>();
         Host.RunFor(2f);
-        Assert.Equal(0, changer.PositionIndex);
+        Assert.Equal(0, menu.Wired<Button>("buttonOk").GetComponent<PositionChanger>().PositionIndex);
         Assert.Equal(rank.ToString(), menu.Wired<TextV2>("rankNumber").text);
         Assert.Contains("Coins: ", menu.Wired<RewardPanel>("rewardPanel").Wired<TextV2>("text").text);
         Assert.Equal(UnitsManager.Instance.GetUnitsUnlockedAtPlayerRank(rank).Select(u => u.ToString()),
