@@ -285,9 +285,8 @@ public class RouletteController : MonoBehaviour
 
     public void SetRotation(float r)
     {
-        // The C# % keeps the sign, so a negative input stays negative: -30 gives -30. That makes
-        // GetCurrentSegment return 13 or more, and PlaceCentralReward throws.
-        SegmentsRotation = r%360;
+        // The C# % keeps the sign, so a negative input is moved into [0, 360): -30 gives 330.
+        SegmentsRotation = (r%360 + 360)%360;
         RenderRotation();
         RotationChanged();
     }
@@ -301,9 +300,9 @@ public class RouletteController : MonoBehaviour
 
     public int GetCurrentSegment()
     {
-        // Example: a rotation of 100 gives floor(260/30) = 8. A rotation of 0 gives 12, which is
-        // out of range for 12 rewards.
-        return Mathf.FloorToInt((360f - SegmentsRotation)/AnglePerSegment);
+        // Example: a rotation of 100 gives floor(260/30) = 8. A rotation of 0 gives 12, which wraps
+        // to segment 0.
+        return Mathf.FloorToInt((360f - SegmentsRotation)/AnglePerSegment) % SegmentsCount;
     }
 
     private void OnDestroy()

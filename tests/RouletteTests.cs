@@ -69,6 +69,12 @@ public class RouletteTests
         Assert.Equal(8, wheel.GetCurrentSegment());
         wheel.SetRotation(360f + 359f);
         Assert.Equal(0, wheel.GetCurrentSegment());
+        // A stop at a whole turn is in segment 0; a clockwise (negative) turn counts from 360.
+        wheel.SetRotation(720f);
+        Assert.Equal(0, wheel.GetCurrentSegment());
+        wheel.SetRotation(-30f);
+        Assert.Equal(330f, wheel.SegmentsRotation);
+        Assert.Equal(1, wheel.GetCurrentSegment());
         UnityEngine.Object.Destroy(wheel.gameObject);
     }
 
