@@ -65,10 +65,9 @@ internal class TimeManager : ISaveable {
             localDate = calculatedTime;
         }
         
-        // This returns the fresh calculated time, not the monotonic stored one. That means
-        // CalculatedLocalDate and GetTimeRemainingUntil can observe time going backwards, while
-        // LocalDate cannot.
-        return calculatedTime;
+        // This returns the monotonic stored time, so CalculatedLocalDate and GetTimeRemainingUntil
+        // never observe time going backwards either.
+        return localDate;
     }
     
     public TimeSpan GetTimeRemainingUntil(DateTime futureLocalDate) {

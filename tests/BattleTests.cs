@@ -161,7 +161,11 @@ public class BattleTests
     {
         var before = TimeManager.Instance.LocalDate;
         Ntp.NtpClock.Advance(TimeSpan.FromHours(-2));
-        try { Assert.Equal(before, TimeManager.Instance.LocalDate); }
+        try
+        {
+            Assert.Equal(before, TimeManager.Instance.LocalDate);
+            Assert.Equal(TimeSpan.FromHours(1), TimeManager.Instance.GetTimeRemainingUntil(before.AddHours(1)));
+        }
         finally { Ntp.NtpClock.Advance(TimeSpan.FromHours(2)); }
         Ntp.NtpClock.Advance(TimeSpan.FromMinutes(1));
         Assert.True(TimeManager.Instance.LocalDate > before);
