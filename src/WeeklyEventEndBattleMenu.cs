@@ -151,6 +151,12 @@ public class WeeklyEventEndBattleMenu : CommonMenu
         string alias = WeeklyEventManager.Instance.OnStartEventBattleLocalPlayerAlias;
         nickText.text = string.IsNullOrEmpty(alias) ? "???" : alias;
 
+        // A new showing waits for its own animation and answers, and counts its sends anew.
+        canShowButtonsFromAnimationTime = false;
+        canShowRetryButtonFromRequest = false;
+        canShowOkButtonFromRequest = false;
+        postRequestsSended = 0;
+
         // The submission starts before the intro animation so the request runs while the animation
         // plays.
         SendPost();
