@@ -133,6 +133,7 @@ internal class WeeklyEventMenuPanelsController : MonoBehaviour
     private void Reset()
     {
         panelMe.gameObject.SetActive(false);
+        panelMeInTop = null;
 
         foreach (var rewardPanel in rewardPanels)
         {

@@ -179,6 +179,52 @@ public class WeeklyEventMenuTests : IDisposable
             Assert.True(Host.RunUntil(() => Active(ok) || Active(retry)));
             Assert.Equal(send == 4, Active(ok));
         }
+
+        // Shown again, the menu waits for the new answer and counts its sends anew.
+        WeeklyEventsServer.FailNext(500);
+        MenuManager.Instance.Present<WeeklyEventEndBattleMenu>();
+        Assert.False(Active(ok) || Active(retry));
+        Assert.True(Host.RunUntil(() => Active(ok) || Active(retry)));
+        Assert.True(Active(retry));
+    }
+
+    [Fact]
+    public void ReopenedAfterLeavingTheTopShowsNoFloatingRow()
+    {
+        // Last week the player led the top.
+        AuthorizeStart();
+        Manager.SendEventBattleResults(5);
+        Assert.True(Host.RunUntil(() => Manager.AllCommandsExecuted));
+        MenuManager.Instance.Present<WeeklyEventMenu>();
+        var menu = Menu<WeeklyEventMenu>();
+        Assert.True(Host.RunUntil(() => Manager.AllCommandsExecuted));
+        var panels = Get<WeeklyEventMenuPanelsController>(menu, "panels");
+        var row = Get<List<WeeklyEventPanel>>(panels, "panels")[0];
+        Assert.True(Get<GameObject>(row, "currentPlayerHighlight").activeSelf);
+        menu.Hide();
+
+        // A new week that another player has joined and the player not yet.
+        WeeklyEventsServer.Reset();
+        ((ISaveable)Manager).CleanupBeforeOnLoad();
+        var playerId = HostSettings.Get("gameCenter.playerId", null);
+        HostSettings.Set("gameCenter.playerId", "G:0002");
+        try
+        {
+            AuthorizeStart();
+            Manager.SendEventBattleResults(3);
+            Assert.True(Host.RunUntil(() => Manager.AllCommandsExecuted));
+        }
+        finally { HostSettings.Set("gameCenter.playerId", playerId); }
+        ((ISaveable)Manager).CleanupBeforeOnLoad();
+
+        // The list scrolled so that the row lies below the floating row.
+        row.transform.localPosition = new Vector3(0, -500, 0);
+        MenuManager.Instance.Present<WeeklyEventMenu>();
+        Assert.True(Host.RunUntil(() => Manager.Me != null && Manager.AllCommandsExecuted));
+        Host.RunFrame();
+        Assert.Equal(0, Manager.CurrentPlayerTopPosition);
+        Assert.True(Active(row));
+        Assert.False(Active(Get<WeeklyEventPanel>(panels, "panelMe")));
     }
 
     [Fact]
