@@ -45,13 +45,20 @@ public class BattleDeckMenu : CommonMenu
 
         // Any change in event state closes an open popup, so it never shows a squad that may be
         // stale.
-        WeeklyEventManager.Instance.EventData.EventStateChanged += (eventState) =>
-            {
-                if (IsShowing)
-                {
-                    Hide();
-                }
-            };
+        WeeklyEventManager.Instance.EventData.EventStateChanged += EventData_EventStateChanged;
+    }
+
+    private void EventData_EventStateChanged(WeeklyEventData.EventStates eventState)
+    {
+        if (IsShowing)
+        {
+            Hide();
+        }
+    }
+
+    private void OnDestroy()
+    {
+        WeeklyEventManager.Instance.EventData.EventStateChanged -= EventData_EventStateChanged;
     }
 
     public void Init(int[] battleDeckInfo, Vector3 arrowPosition)

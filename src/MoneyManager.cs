@@ -131,9 +131,8 @@ public class MoneyManager : SaveGame.ISaveable
     {
         if (amount == 0)
             return;
-        // Checks against the total including the stash, so a removal can dip into stashed coins
-        // and leave CurrencyAmount negative.
-        if (amount < 0 || amount > currencies[currency])
+        // Checks against the visible balance, so a removal never dips into stashed coins.
+        if (amount < 0 || amount > CurrencyAmount(currency))
             throw new InvalidOperationException();
         currencies[currency] -= amount;
         currencyChangedEvents[currency](CurrencyAmount(currency), -amount);
@@ -162,8 +161,8 @@ public class MoneyManager : SaveGame.ISaveable
         if (amount > currenciesStash[currency])
             Debug.LogWarning(string.Format("MoneyManager.AddCurrencyFromStash: not enough {0} in stash, requested {1}, in stash {2}", currency, amount, currenciesStash[currency]));
         currenciesStash[currency] -= amountFromStash;
-        // The event reports the requested amount, which can exceed what was actually released.
-        currencyChangedEvents[currency](CurrencyAmount(currency), amount);
+        // The event reports the amount actually released.
+        currencyChangedEvents[currency](CurrencyAmount(currency), amountFromStash);
     }
 
 	private List<RestoreCurrency> restoreCurrencies;

@@ -73,7 +73,7 @@ public class RouletteLightingSnake
 
 
 				if (Overflow != 0)
-					if (indexLengthRelative <= Overflow)
+					if (indexLengthRelative < Overflow)
 						return 0;
 
 				// Only the first three body elements are lit: element 0 is 1, 1 is 2/3, and 2 is

@@ -704,6 +704,12 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
     {
         gameCenter.IdentityVerificationSignatureGeneratedIos -= OnRewardVerificationSignatureGenerated;
 
+        if (!success)
+        {
+            Debug.LogError("IdentityVerificationSignature error");
+            return;
+        }
+
         var command = new CommandTemplate
         {
             Cmd = "reward",

@@ -384,7 +384,7 @@ internal class WeeklyEventMenu : WindowMenu
         coinsStartButton.gameObject.SetActive(!isLimitOfFreeTriesReached);
         freeStartButton.gameObject.SetActive(isLimitOfFreeTriesReached);
         // Shows remaining/total, e.g. 3 free attempts with 1 used gives "2/3".
-        freeTriesText.text = string.Format("{0}: {1}/{2}", freeTriesLocalText, (WeeklyEventManager.Instance.EventData.FreeAttempts - (WeeklyEventManager.Instance.Me == null ? 0 : WeeklyEventManager.Instance.Me.Attempt)), WeeklyEventManager.Instance.EventData.FreeAttempts);
+        freeTriesText.text = string.Format("{0}: {1}/{2}", freeTriesLocalText, Mathf.Max(0, WeeklyEventManager.Instance.EventData.FreeAttempts - (WeeklyEventManager.Instance.Me == null ? 0 : WeeklyEventManager.Instance.Me.Attempt)), WeeklyEventManager.Instance.EventData.FreeAttempts);
         // Example: 50,000 of 200,000 kills gives 0.25, so the filler is 80 wide.
         var barFillerDelta = new Vector2(GlobalKillsCounterFillerWidth * progress, ScrollContentDefaultPosition);
         if (barFillerDelta.x < ScrollContentDefaultPosition) barFillerDelta.x = ScrollContentDefaultPosition;

@@ -117,7 +117,7 @@ internal class WeeklyEventMenuPanelsController : MonoBehaviour
 
         ((RectTransform)panelMeInTop.transform).GetWorldCorners(panelMeInTopCorners);
 
-        var shouldHide = panelMeCorners[3].y > panelMeInTopCorners[0].y;
+        var shouldHide = panelMeCorners[3].y > panelMeInTopCorners[1].y;
         //if the current position not same the current state, so set it to opposite
         if (panelMe.gameObject.activeInHierarchy ^ shouldHide)
         {
