@@ -280,7 +280,7 @@ public class RouletteController : MonoBehaviour
     {
         // 15 degrees is half a segment: with this rotation the pointer rests in the middle of
         // segment (360-15)/30 = 11.
-        SetRotation(15f);
+        SetRotation(DefaultRotation);
     }
 
     public void SetRotation(float r)

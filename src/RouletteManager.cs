@@ -188,13 +188,13 @@ public class RouletteManager : CommonReader, SaveGame.ISaveable
 	{
 		// Winning segment calculation.
 		// Id is segment ClockwiseID set in the Inspector.
-		int turns = 12 - NextWinRewardID;
+		int turns = RouletteController.SegmentsCount - NextWinRewardID;
 		int currentSegmentTurns = fullRotationsCount * RouletteController.SegmentsCount + turns;
 
 		// a single tick segment area is 30 degrees.
 		float predifindedRotationAngle = 360f / RouletteController.SegmentsCount;
 
-		float result = (currentSegmentTurns * predifindedRotationAngle) + 15;
+		float result = (currentSegmentTurns * predifindedRotationAngle) + RouletteController.DefaultRotation;
 
 		// random value
 		result += NextWinRewardRandomDelta;

@@ -370,7 +370,7 @@ public class TimeBoxes : CommonReader, ISaveable
                 return;
             }
             
-            ActiveDayID = 1;
+            ActiveDayID = DayFirst;
             ActiveDayState = BoxState.ReadyToClaim;
             // Back-dating by DurationOpen makes the first box immediately ready, with its claim
             // window measured from now.
@@ -382,7 +382,7 @@ public class TimeBoxes : CommonReader, ISaveable
         if (ActiveDayState == BoxState.Claimed) {
             // Claiming the last day wraps the cycle back to day 1.
             if (ActiveDayID == DayLast) {
-                ActiveDayID = 1;
+                ActiveDayID = DayFirst;
             } else {
                 ActiveDayID++;
             }
@@ -404,7 +404,7 @@ public class TimeBoxes : CommonReader, ISaveable
             if (allowClaimRemove) {
                 var claimRemoveDate = StartOpenDate.Value + DurationOpen + DurationClaim;
                 if (claimRemoveDate <= Now) {
-                    ActiveDayID = 1;
+                    ActiveDayID = DayFirst;
                     ActiveDayState = BoxState.Opening;
                     // After expiry the cycle restarts at day 1, opening from the moment the claim
                     // window ended rather than from now. An old expiry can therefore fall straight
