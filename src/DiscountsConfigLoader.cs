@@ -51,19 +51,19 @@ public class DiscountsConfigLoader : Discount.IConfigLoader
 			throw new Exception("DiscountEssencesLoader: Failed to parse ids for " + key);
 		}
 
-		var durationsStr = o.ToString();
+		var idsStr = o.ToString();
 		// Ids are separated by spaces, and repeated spaces are ignored. For example, "1  4 7"
 		// gives [1, 4, 7]. An empty string gives an empty sequence.
-		var split = durationsStr.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		var split = idsStr.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		var result = new int[split.Length];
 		for (int i = 0; i < result.Length; ++i)
 		{
-			int l;
-			if (!int.TryParse(split[i], out l))
+			int id;
+			if (!int.TryParse(split[i], out id))
 			{
-				throw new Exception("Failed to parse discount essence id: " + split[i] + "; At " + durationsStr + "; Key: " + key);
+				throw new Exception("Failed to parse discount essence id: " + split[i] + "; At " + idsStr + "; Key: " + key);
 			}
-			result[i] = l;
+			result[i] = id;
 		}
 
 		return result;

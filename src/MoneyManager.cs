@@ -74,11 +74,11 @@ public class MoneyManager : SaveGame.ISaveable
                 AddCurrencyFromStash(currStash.Key, currStash.Value);
         };
 
-        foreach (var crr in AllCurrencies)
+        foreach (var currency in AllCurrencies)
         {
             // A no-op handler per currency lets callers invoke the entry without a null check;
             // Init must run before any Add or Remove call, or the lookup throws.
-            currencyChangedEvents.Add(crr, (a, b)=>{});
+            currencyChangedEvents.Add(currency, (a, b)=>{});
         }
     }
 

@@ -60,7 +60,7 @@ public class RouletteLightingClock
 		}
 	}
 
-	void ResetClick()
+	void ResetClock()
 	{
 		ticksLeft = 0;
 		clock = 0;
@@ -70,7 +70,7 @@ public class RouletteLightingClock
 
 	public void Rotate(Direction direction) // direction -1 or 1
 	{
-		ResetClick();
+		ResetClock();
 
 		ticksLeft = template.Length * 5;
 		currentDirection = direction;

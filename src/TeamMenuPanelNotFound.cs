@@ -79,9 +79,9 @@ public class TeamMenuPanelNotFound : MonoBehaviour
 
     public void RefreshButtons()
     {
-        foreach (TeamMenuPanelNeedRank unitsNotFoundNeedRankRows in unitsNotFoundRankRows)
+        foreach (TeamMenuPanelNeedRank unitsNotFoundNeedRankRow in unitsNotFoundRankRows)
         {
-            unitsNotFoundNeedRankRows.RefreshButtons();
+            unitsNotFoundNeedRankRow.RefreshButtons();
         }
     }
 

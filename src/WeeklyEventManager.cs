@@ -562,7 +562,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             }
         };
 
-        Action<JObject> onSUccess = delegate (JObject jObj)
+        Action<JObject> onSuccess = delegate (JObject jObj)
         {
             // Leaderboard fields are only stored while still signed in, so a sign-out during the
             // request does not refill the cache that the sign-out just cleared.
@@ -596,7 +596,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             ResultsSendFail();
         };
 
-        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSUccess, onFail));
+        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSuccess, onFail));
     }
 
     public void RequestStartEventBattle()
@@ -649,7 +649,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
         startLocalPlayerAlias = gameCenter.LocalPlayerAlias;
         startLocalPlayerId = gameCenter.LocalPlayerId;
 
-        Action<JObject> onSUccess = delegate (JObject jObject)
+        Action<JObject> onSuccess = delegate (JObject jObject)
         {
             JToken savedValueConteiner;
             if (jObject.TryGetValue("token", out savedValueConteiner))
@@ -683,7 +683,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             StartEventBattleAuthorizeFail();
         };
 
-        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSUccess, onFail));
+        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSuccess, onFail));
     }
 
     public void RequestReward()
@@ -728,7 +728,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             }
         };
 
-        Action<JObject> onSUccess = delegate (JObject jObject)
+        Action<JObject> onSuccess = delegate (JObject jObject)
         {
             JToken savedValueConteiner;
             if (jObject.TryGetValue("position", out savedValueConteiner))
@@ -742,7 +742,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             CloseWeeklyEventMenu();
         };
 
-        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSUccess, onFail));
+        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSuccess, onFail));
     }
 
     private void RequestTop(bool force)
@@ -765,7 +765,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             }
         };
 
-        Action<JObject> onSUccess = delegate (JObject jObject)
+        Action<JObject> onSuccess = delegate (JObject jObject)
         {
             if (gameCenter.IsAuthenticated)
             {
@@ -792,7 +792,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             ShowErrorNativeAlert(responseCode);
         };
 
-        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSUccess, onFail));
+        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSuccess, onFail));
     }
 
     private void RequestMe(bool force)
@@ -815,7 +815,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             }
         };
 
-        Action<JObject> onSUccess = delegate (JObject jObject)
+        Action<JObject> onSuccess = delegate (JObject jObject)
         {
             if (gameCenter.IsAuthenticated)
             {
@@ -845,7 +845,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
             }
         };
 
-        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSUccess, onFail));
+        Game.Instance.StartCoroutine(CoExecuteCommand(command, onSuccess, onFail));
     }
 
     public class TopListPlayer

@@ -114,7 +114,7 @@ internal class WeeklyEventMenu : WindowMenu
         wallMart.text = LocalizationManager.Instance.Get("weeklyevent.menu.wallMart");
         globalEventGoalText.text = string.Format("{0}: {1}", LocalizationManager.Instance.Get("weeklyevent.menu.globalEventGoal"), NumberUtils.GetGroupSeparatedNumber(WeeklyEventManager.Instance.EventData.KillsToComplete));
 
-        coinsStartButton.onClick.AddListener(OnBadgesStartButtonClicked);
+        coinsStartButton.onClick.AddListener(OnCoinsStartButtonClicked);
         freeStartButton.onClick.AddListener(OnFreeStartButtonClicked);
         // The cast requires the leaderboard service to implement IGameCenter; otherwise this
         // throws in Awake.
@@ -204,7 +204,7 @@ internal class WeeklyEventMenu : WindowMenu
     /// Pays with coins. Coins are only checked here; they are removed later, and only once the
     /// manager authorizes the battle without the free flag.
     /// </summary>
-    private void OnBadgesStartButtonClicked()
+    private void OnCoinsStartButtonClicked()
     {
         // Not enough coins opens the coin shop instead of sending a start request.
         if (WeeklyEventManager.Instance.EventData.StartCost > MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins))
@@ -361,9 +361,9 @@ internal class WeeklyEventMenu : WindowMenu
         var dontShowInfoText =
             (WeeklyEventManager.Instance.Me != null && WeeklyEventManager.Instance.Me.Attempt > 0)
             || (WeeklyEventManager.Instance.Top != null && WeeklyEventManager.Instance.Top.Length > 0);
-        // Despite its name, this is true while free tries remain (including when Me is null), and
-        // it selects the free button; false selects the coin button.
-        var isLimitOfFreeTriesReached = WeeklyEventManager.Instance.Me == null
+        // True while free tries remain (including when Me is null); it selects the free button,
+        // and false selects the coin button.
+        var hasFreeTriesLeft = WeeklyEventManager.Instance.Me == null
                               || (WeeklyEventManager.Instance.Me != null
                                   && WeeklyEventManager.Instance.Me.Attempt <
                                   WeeklyEventManager.Instance.EventData.FreeAttempts);
@@ -381,8 +381,8 @@ internal class WeeklyEventMenu : WindowMenu
 
         infoPanel.gameObject.SetActive(!dontShowInfoText);
         scrollContent.anchoredPosition = new Vector2(ScrollContentDefaultPosition, ScrollContentDefaultPosition);
-        coinsStartButton.gameObject.SetActive(!isLimitOfFreeTriesReached);
-        freeStartButton.gameObject.SetActive(isLimitOfFreeTriesReached);
+        coinsStartButton.gameObject.SetActive(!hasFreeTriesLeft);
+        freeStartButton.gameObject.SetActive(hasFreeTriesLeft);
         // Shows remaining/total, e.g. 3 free attempts with 1 used gives "2/3".
         freeTriesText.text = string.Format("{0}: {1}/{2}", freeTriesLocalText, Mathf.Max(0, WeeklyEventManager.Instance.EventData.FreeAttempts - (WeeklyEventManager.Instance.Me == null ? 0 : WeeklyEventManager.Instance.Me.Attempt)), WeeklyEventManager.Instance.EventData.FreeAttempts);
         // Example: 50,000 of 200,000 kills gives 0.25, so the filler is 80 wide.
