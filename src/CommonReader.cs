@@ -43,14 +43,12 @@ public abstract class CommonReader
 
     protected Dictionary<string, object> GetValues(Dictionary<string, object> dict, string key, bool warn = true)
     {
-        Dictionary<string, object> valuesMap;
         object value;
         if (TryGetDictionaryValue(dict, key, out value))
         {
             // The cast throws if the key holds a non-dictionary value; null is returned only when
             // the key is missing.
-            valuesMap = (Dictionary<string, object>)value;
-            return valuesMap;
+            return (Dictionary<string, object>)value;
         }
 
         if (warn)

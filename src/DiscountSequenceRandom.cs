@@ -38,9 +38,7 @@ public class DiscountSequenceRandom : Discount.ISequence
 	{
 		var availableList = available.ToList();
 		// A weighted pick; items with weight 0 presumably never win.
-		var selected = DropManager.GenerateDrop<Discount.ISequenceItem>(availableList.Count, index => availableList[index], index => availableList[index].Weight);
-
-		return selected;
+		return DropManager.GenerateDrop<Discount.ISequenceItem>(availableList.Count, index => availableList[index], index => availableList[index].Weight);
 	}
 
 	public void Init(List<Discount.ISequenceItem> discounts)

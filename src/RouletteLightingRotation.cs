@@ -26,8 +26,7 @@ public class RouletteLightingRotation
 	{
 		// The second term sees a turn across 0 degrees as small either way: from 1 to 359, or from
 		// 359 to 1, it gives 2.
-		float minDelta = Mathf.Min(Mathf.Abs(value1 - value2), 360f - Mathf.Abs(value1 - value2));
-		return minDelta;
+		return Mathf.Min(Mathf.Abs(value1 - value2), 360f - Mathf.Abs(value1 - value2));
 	}
 
 	public void OnRotationChanged()

@@ -128,9 +128,7 @@ public class TimeBoxes : CommonReader, ISaveable
         }
         
         var boxInfo = GetBoxInfo(ActiveDayID.Value);
-        QuestReward reward = boxInfo.ClaimRewardWithAnimating();
-        
-        return reward;
+        return boxInfo.ClaimRewardWithAnimating();
     }
 
     public bool CanClaimWithCurrency(InGameCurrencies currency) {

@@ -458,7 +458,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
         // the request bytes still contain them.
         var loggedRequest = JObject.Parse(jsonString);
         loggedRequest.Remove("auth");
-        Debug.LogFormat("<color=purple>WeeklyEventManager.{0}</color>\n<color=purple>Request text:\n{1}</color>", cmdTmpl.Cmd.ToString(), loggedRequest.ToString());
+        Debug.LogFormat("<color=purple>WeeklyEventManager.{0}</color>\n<color=purple>Request text:\n{1}</color>", cmdTmpl.Cmd, loggedRequest.ToString());
 
         // Only the reward command goes to the reward endpoint; every other command shares the top
         // endpoint and is told apart by its cmd field.
@@ -502,7 +502,7 @@ public class WeeklyEventManager : CommonReader, SaveGame.ISaveable
                 obj = JObject.Parse(request.downloadHandler.text);
                 var loggedResponse = (JObject)obj.DeepClone();
                 loggedResponse.Remove("token");
-                Debug.LogFormat("<color=purple>WeeklyEventManager.{0}</color>\n<color=purple>Response text:\n{1}</color>", cmdTmpl.Cmd.ToString(), loggedResponse.ToString());
+                Debug.LogFormat("<color=purple>WeeklyEventManager.{0}</color>\n<color=purple>Response text:\n{1}</color>", cmdTmpl.Cmd, loggedResponse.ToString());
             }
             catch (JsonReaderException)
             {
